@@ -52,6 +52,7 @@ namespace MbxSummary.Tests
             string output = Run("EXCH01", "nobody");
 
             Assert.Contains("Exception logged.", output);
+            Assert.Contains("Message Class summary:", output);
             Assert.Empty(SummaryLines(output));
         }
 
