@@ -14,7 +14,7 @@ namespace MbxSummary
             // Private member-variables
             private string _msgClassName;
             private int _numItems;
-            private int _sizeItems;
+            private long _sizeItems;
 
             public string msgClassName
             {
@@ -28,7 +28,7 @@ namespace MbxSummary
                 set { _numItems = value; }
             }
 
-            public int sizeItems
+            public long sizeItems
             {
                 get { return _sizeItems; }
                 set { _sizeItems = value; }
@@ -162,8 +162,7 @@ namespace MbxSummary
             {
                 // Message class was already known, increment number of items and size of items.
                 msgClasses[msgClassCounter].numItems++;
-                // The total is an int, so it can hold just under 2 GB per class before it
-                // overflows.
+                // The total is a long, so a class can total far more than 2 GB.
                 msgClasses[msgClassCounter].sizeItems += M.Size;
             }
             else

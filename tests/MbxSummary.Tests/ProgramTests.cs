@@ -27,6 +27,8 @@ namespace MbxSummary.Tests
             WriteItem("EXCH01/jsmith/Inbox/shouting", "IPM.NOTE", 50);
             WriteItem("EXCH01/jsmith/Inbox/Projects/big", "IPM.Big", 1500000);
             WriteItem("EXCH01/jsmith/Sent Items/contact", "IPM.Contact", 20);
+            WriteItem("EXCH01/jsmith/Sent Items/old", "IPM.Archive", 1500000000);
+            WriteItem("EXCH01/jsmith/Sent Items/older", "IPM.Archive", 1500000000);
 
             Assert.Equal(new[]
             {
@@ -34,6 +36,7 @@ namespace MbxSummary.Tests
                 "IPM.NOTE : 1 items.  Size : 50 (bytes) 0 (Kb) 0 (Mb)",
                 "IPM.Big : 1 items.  Size : 1500000 (bytes) 1464 (Kb) 1 (Mb)",
                 "IPM.Contact : 1 items.  Size : 20 (bytes) 0 (Kb) 0 (Mb)",
+                "IPM.Archive : 2 items.  Size : 3000000000 (bytes) 2929687 (Kb) 2861 (Mb)",
             }, SummaryLines(Run("EXCH01", "jsmith")));
         }
 
@@ -60,7 +63,10 @@ namespace MbxSummary.Tests
         {
             string path = Path.Combine(_store, name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, messageClass + "\n" + new string('x', size - messageClass.Length - 1));
+            File.WriteAllText(path, messageClass + "\n");
+            // The rest of the item is a sparse run of zeros, so a large item takes no disk.
+            using (FileStream item = File.OpenWrite(path))
+                item.SetLength(size);
         }
 
         private string Run(params string[] args)
