@@ -146,7 +146,7 @@ namespace MbxSummary
             {
                 // Message class names are compared with case-sensitive ordinal string equality, so
                 // classes that differ only in case are counted as separate entries.
-                if (msgClasses[msgClassCounter].msgClassName.ToString() == M.MessageClass)
+                if (msgClasses[msgClassCounter].msgClassName == M.MessageClass)
                 {
 
                     FoundMsgClass = true;
@@ -185,8 +185,8 @@ namespace MbxSummary
                 return false;
             }
 
-            g_ExchangeServer = args[0].ToString();
-            g_MailboxName = args[1].ToString();
+            g_ExchangeServer = args[0];
+            g_MailboxName = args[1];
 
             return true;
         }
